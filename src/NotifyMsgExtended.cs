@@ -24,7 +24,7 @@ namespace RaldeLia
         /// <summary>
         /// The msg argument is accepted but never stored.
         /// </summary>
-        public NotifyMsgExtended(int id, NotifyMsg.DisplayType type, string msg, uint timeout, string color, TransState state,
+        public NotifyMsgExtended(int id, DisplayType type, string msg, uint timeout, string color, TransState state,
             ExitStatus exitcode)
         {
             Id = id;
