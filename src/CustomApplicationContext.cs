@@ -45,7 +45,7 @@ namespace RaldeLia
             {
                 // Unsubscribing first stops a second destruction from ending the context twice.
                 currentForm.HandleDestroyed -= new EventHandler(OnFormDestroy);
-                OnMainFormClosed(sender, e);
+                ExitThread();
             }
         }
 

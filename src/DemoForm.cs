@@ -383,11 +383,10 @@ namespace RaldeLia
 
     protected override void Dispose(bool disposing)
     {
-      if (disposing && (components != null))
+      if (disposing)
       {
-        // cIcon is disposed only when the designer container exists.
-        cIcon.Dispose(disposing);
-        components.Dispose();
+        cIcon?.Dispose(disposing);
+        components?.Dispose();
       }
       base.Dispose(disposing);
     }
