@@ -110,13 +110,12 @@ static void *follow_thread(void *reader) { follow(reader); return NULL; }
 EXPORT uint8_t BriviLia_RegisterCallback(MessageFunc messageFunction)
 {
     callback = messageFunction;
+    int current = ++generation;
     const char *inbox = getenv("PELNEVAN_INBOX");
-    struct reader *reader = malloc(sizeof *reader);
-    reader->generation = ++generation;
-    if (inbox == NULL || *inbox == '\0') {
-        free(reader);
+    if (inbox == NULL || *inbox == '\0')
         return 0;
-    }
+    struct reader *reader = malloc(sizeof *reader);
+    reader->generation = current;
     reader->inbox = strdup(inbox);
 #ifdef _WIN32
     CloseHandle(CreateThread(NULL, 0, follow_thread, reader, 0, NULL));
