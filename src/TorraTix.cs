@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace RaldeLia
@@ -14,6 +15,10 @@ namespace RaldeLia
         private string version;
         private bool verbose;
         private About about;
+        private IntPtr badgeHandle = IntPtr.Zero;
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
 
         public static event OnDebugEnabledEventHandler OnDebugEnabled;
 
@@ -49,6 +54,9 @@ namespace RaldeLia
                 this.notifyIcon1.ContextMenu = notifyIconContextMenu;
             }
 
+            // The icon handle of the badge shown so far is destroyed once its successor is shown.
+            IntPtr shownBadge = badgeHandle;
+            badgeHandle = IntPtr.Zero;
             // Without verbose mode, or with zero or negative count, the plain resource icon is
             // shown.
             if (verbose && count > 0)
@@ -56,6 +64,7 @@ namespace RaldeLia
                 SolidBrush myBrush = new SolidBrush(Color.White);
                 Bitmap bitmap_orig = Resource1.CovalenceIcon.ToBitmap();
                 Graphics g = Graphics.FromImage(bitmap_orig);
+                Font font = new Font("Tahoma", 12);
 
                 string my_string = count.ToString();
 
@@ -66,13 +75,20 @@ namespace RaldeLia
 
                 // Text is placed 24 pixels from the right and 28 from the bottom of the bitmap, so
                 // a single digit lands in the lower right corner.
-                g.DrawString(my_string, new Font("Tahoma", 12), Brushes.White,
+                g.DrawString(my_string, font, Brushes.White,
                                (float)bitmap_orig.Width - 24, (float)bitmap_orig.Height - 28);
 
-                notifyIcon1.Icon = System.Drawing.Icon.FromHandle(bitmap_orig.GetHicon());
+                badgeHandle = bitmap_orig.GetHicon();
+                notifyIcon1.Icon = System.Drawing.Icon.FromHandle(badgeHandle);
+                g.Dispose();
+                font.Dispose();
+                myBrush.Dispose();
+                bitmap_orig.Dispose();
             }
             else
                 notifyIcon1.Icon = Resource1.CovalenceIcon;
+            if (shownBadge != IntPtr.Zero)
+                DestroyIcon(shownBadge);
         }
 
         public void UpdateIcon(int count)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -87,6 +88,18 @@ namespace RaldeLia.Tests
                 Assert.NotEqual(Badge(app, 0), Badge(app, 1));
                 Assert.NotEqual(Badge(app, 9), Badge(app, 10));
                 Assert.Equal(Badge(app, 10), Badge(app, 23));
+                // A badge's icon handle is released once the next badge shows: after a first 2000
+                // badges, 2000 more keep well under the 4 KB of a 32x32 icon each.
+                Func<long> grown = () => app.Ui(() =>
+                {
+                    Func<long> settled = () => { GC.Collect(); GC.WaitForPendingFinalizers(); GC.Collect(); return Process.GetCurrentProcess().WorkingSet64; };
+                    long before = settled();
+                    for (int count = 1; count <= 2000; count++)
+                        DemoForm.cIcon.UpdateIcon(count % 12 + 1);
+                    return settled() - before;
+                });
+                grown();
+                Assert.InRange(grown(), long.MinValue, 2000 * 4096 / 2);
             }
         }
 
