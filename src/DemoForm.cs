@@ -71,7 +71,7 @@ namespace RaldeLia
         //Initialize Sys Tray
         RegisterCallbacks();
 
-        // Needs cIcon, which RegisterCallbacks creates; if registration threw, cIcon is null here.
+        // Uses cIcon, which RegisterCallbacks creates; if registration threw, cIcon is null here.
         if (debug)
         {
           EnableInspector();
@@ -91,8 +91,8 @@ namespace RaldeLia
         qInst = new QueueInspector();
 
       qInst.Show();
-      cIcon.EnableVerbose();
-      cIcon.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
+      cIcon?.EnableVerbose();
+      cIcon?.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
     }
 
     //Callback setup for when Toast1 Reports that display completed
@@ -140,7 +140,7 @@ namespace RaldeLia
         Trace.WriteLine("MAIN: Queue1 is empty");
       }
 
-      cIcon.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
+      cIcon?.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
     }
 
     //Callback setup for when Toast2 Reports that display completed
@@ -182,7 +182,7 @@ namespace RaldeLia
         Trace.WriteLine("MAIN: Queue2 is empty");
       }
 
-      cIcon.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
+      cIcon?.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
 
     }
 
@@ -298,15 +298,18 @@ namespace RaldeLia
     }
 
     /// <summary>
-    /// Treats a timer expiry as a completed display with TIMEOUT status.
+    /// Treats a timer expiry as a completed display with TIMEOUT status; a tick for a message that
+    /// is no longer shown is dropped.
     /// </summary>
     public static void Form1Update(int Id)
     {
-      NForm1_OnDisplayCompleted(null, new DisplayCompletedEventArgs(Id, ExitStatus.TIMEOUT));
+      if (nForm1.displaying && nForm1.MsgId == Id)
+        NForm1_OnDisplayCompleted(null, new DisplayCompletedEventArgs(Id, ExitStatus.TIMEOUT));
     }
     public static void Form2Update(int Id)
     {
-      NForm2_OnDisplayCompleted(null, new DisplayCompletedEventArgs(Id, ExitStatus.TIMEOUT));
+      if (nForm2.displaying && nForm2.MsgId == Id)
+        NForm2_OnDisplayCompleted(null, new DisplayCompletedEventArgs(Id, ExitStatus.TIMEOUT));
     }
     public static void OnTimer1Event(Object? myObject,
                                     System.Timers.ElapsedEventArgs e, int Id)
@@ -355,7 +358,7 @@ namespace RaldeLia
         queued = true;
         queue.Enqueue(msg);
       }
-      cIcon.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
+      cIcon?.UpdateIcon(toast2Queue.Count + toast1Queue.Count);
       if (debug)
       {
         // The inspector is a form, so it is updated through nForm1's UI thread even when

@@ -105,6 +105,7 @@ namespace RaldeLia
     }
     private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
     {
+      Trace.WriteLine(e.Exception);
     }
   }
 }

@@ -32,7 +32,7 @@ namespace RaldeLia {
             DWMWCP_ROUND = 2,
             DWMWCP_ROUNDSMALL = 3
         }
-        private int MsgId;
+        public int MsgId;
         public bool displaying = false;
         private bool isHover = false;
         private int liveInterval = 2;                         // the duration of the window (default: 2 seconds)
