@@ -1,8 +1,9 @@
 /*
  * Stand-in for Windows' user32.dll, built as libuser32.so next to RaldeLia.exe so that Mono binds
- * the DllImport("user32.dll") of Program and TorraTix to it. There is no Windows shell here: the process is made
- * DPI aware, no window is ever found, a window's client area is empty and no message is sent.
- * An icon handle is the libgdiplus image that Mono's Bitmap.GetHicon makes: DestroyIcon disposes it.
+ * the DllImport("user32.dll") of Program and TorraTix to it. There is no Windows shell here: the
+ * process is made DPI aware, no window is ever found, a window's client area is empty and no
+ * message is sent. An icon handle is the libgdiplus image that Mono's Bitmap.GetHicon makes:
+ * DestroyIcon disposes it.
  */
 #include <stdint.h>
 #include <string.h>
