@@ -465,10 +465,7 @@ namespace RaldeLia
     public enum MachineType : ushort
     {
       UNKNOWN = 0,
-      /// <summary>
-      /// Same as 0x8664.
-      /// </summary>
-      AMD64 = 34404,
+      AMD64 = 0x8664,
       IA64 = 0x200,
       I386 = 0x14C
     }
