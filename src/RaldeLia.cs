@@ -266,14 +266,13 @@ namespace RaldeLia {
             form.Show();
         }
         /// <summary>
-        /// Here the parameter type is the exit status, not the form-type field. The form is reset
-        /// before the event fires. A subscriber must be attached, since the event is raised without
-        /// a null check.
+        /// The form is reset before the event fires. A subscriber must be attached, since the event
+        /// is raised without a null check.
         /// </summary>
-        public void processDismiss(ExitStatus type) {
+        public void processDismiss(ExitStatus exitCode) {
             Trace.WriteLine("NotifyForm: processDismiss");
             ResetForm();
-            OnDisplayCompleted(this, new DisplayCompletedEventArgs(MsgId, type));
+            OnDisplayCompleted(this, new DisplayCompletedEventArgs(MsgId, exitCode));
         }
         private void dismissButton_MouseClick(object sender, MouseEventArgs e) {
             processDismiss(ExitStatus.USER_DISMISSED);
