@@ -75,7 +75,7 @@ namespace RaldeLia {
             Opacity = 0.0d;
             this.Hide();
             type = formType;
-            if((1 & (int)type) == 1){
+            if((type & FormTypeFlags.POPUP_CENTER) == FormTypeFlags.POPUP_CENTER){
                 StartPosition = FormStartPosition.CenterScreen;
             } else {
                 StartPosition = FormStartPosition.Manual;
@@ -132,7 +132,7 @@ namespace RaldeLia {
             RebuildBrowser();
             // Parks the window below the work area. With a work area 1040 high, y = 1040 + 100 -
             // 10 = 1130.
-            if((2 & (int)type) == 2){
+            if((type & FormTypeFlags.POPUP_ABOVESYSTRAY) == FormTypeFlags.POPUP_ABOVESYSTRAY){
                 SetWindowToBottomRightOfScreen(-100);
             }
         }
@@ -213,13 +213,13 @@ namespace RaldeLia {
             setHeight(intendedHeight);
             Trace.WriteLine(">>>>>>>>>>>>>>>>> WIDTH " + Width.ToString());
             Trace.WriteLine(">>>>>>>>>>>>>>>>> WIDTH " + covAlertBrowser.Width.ToString());
-            if((2 & (int)type) == 2){
+            if((type & FormTypeFlags.POPUP_ABOVESYSTRAY) == FormTypeFlags.POPUP_ABOVESYSTRAY){
                 // Starts at height 0, with the top 10 px above the work-area bottom, then the
                 // timer raises it.
                 SetWindowToBottomRightOfScreen(0);
                 startInitTimer();
             }
-            if((1 & (int)type) == 1){
+            if((type & FormTypeFlags.POPUP_CENTER) == FormTypeFlags.POPUP_CENTER){
                 CenterToScreen();
             }
             if(Opacity == 0.0d) {
