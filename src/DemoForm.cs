@@ -1,4 +1,3 @@
-using RaldeLia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -210,7 +209,7 @@ namespace RaldeLia
 
         // The native buffer is valid only during this call, so its bytes are copied out before any
         // queueing.
-        UnmanagedMemoryStream WindowContent = new UnmanagedMemoryStream((byte*)WindowContentBuffer, (long)WindowContentBufferSize, (long)WindowContentBufferSize, FileAccess.Read);
+        UnmanagedMemoryStream WindowContent = new UnmanagedMemoryStream((byte*)WindowContentBuffer, WindowContentBufferSize, WindowContentBufferSize, FileAccess.Read);
         byte[] ByteContentBuffer = new byte[WindowContentBufferSize];
         WindowContent.Read(ByteContentBuffer, 0, (int)WindowContentBufferSize);
         WindowContent.Close();
@@ -257,7 +256,7 @@ namespace RaldeLia
         // visible in the trace.
         var t = GetDllMachineType("PelneVanSysTrayDll.dll");
         Trace.WriteLine("DllType:  " + t);
-        Boolean is64 = 8 == (int)IntPtr.Size;
+        Boolean is64 = 8 == IntPtr.Size;
         Trace.WriteLine("RegisterCallbacks: is64? " + IntPtr.Size + " | " + is64);
         byte initReturn = SysTrayConnector.BriviLia_Initialize_Func();
         Trace.WriteLine("initReturn:  " + initReturn);

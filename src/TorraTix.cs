@@ -76,7 +76,7 @@ namespace RaldeLia
                 // Text is placed 24 pixels from the right and 28 from the bottom of the bitmap, so
                 // a single digit lands in the lower right corner.
                 g.DrawString(my_string, font, Brushes.White,
-                               (float)bitmap_orig.Width - 24, (float)bitmap_orig.Height - 28);
+                               bitmap_orig.Width - 24, bitmap_orig.Height - 28);
 
                 badgeHandle = bitmap_orig.GetHicon();
                 notifyIcon1.Icon = System.Drawing.Icon.FromHandle(badgeHandle);
