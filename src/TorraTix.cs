@@ -61,28 +61,26 @@ namespace RaldeLia
             // shown.
             if (verbose && count > 0)
             {
-                SolidBrush myBrush = new SolidBrush(Color.White);
                 Bitmap bitmap_orig = Resource1.CovalenceIcon.ToBitmap();
                 Graphics g = Graphics.FromImage(bitmap_orig);
                 Font font = new Font("Tahoma", 12);
 
-                string my_string = count.ToString();
+                string badgeText = count.ToString();
 
                 // Only one or two characters fit in the corner, so counts of ten or more show as
                 // "9+", e.g. 12 becomes "9+".
                 if (count > 9)
-                    my_string = "9+";
+                    badgeText = "9+";
 
                 // Text is placed 24 pixels from the right and 28 from the bottom of the bitmap, so
                 // a single digit lands in the lower right corner.
-                g.DrawString(my_string, font, Brushes.White,
+                g.DrawString(badgeText, font, Brushes.White,
                                bitmap_orig.Width - 24, bitmap_orig.Height - 28);
 
                 badgeHandle = bitmap_orig.GetHicon();
                 notifyIcon1.Icon = System.Drawing.Icon.FromHandle(badgeHandle);
                 g.Dispose();
                 font.Dispose();
-                myBrush.Dispose();
                 bitmap_orig.Dispose();
             }
             else
