@@ -254,8 +254,8 @@ namespace RaldeLia
       {
         // Logged only so that a 32/64-bit mismatch between this process and the native DLL is
         // visible in the trace.
-        var t = GetDllMachineType("PelneVanSysTrayDll.dll");
-        Trace.WriteLine("DllType:  " + t);
+        var dllType = GetDllMachineType("PelneVanSysTrayDll.dll");
+        Trace.WriteLine("DllType:  " + dllType);
         Boolean is64 = 8 == IntPtr.Size;
         Trace.WriteLine("RegisterCallbacks: is64? " + IntPtr.Size + " | " + is64);
         byte initReturn = SysTrayConnector.BriviLia_Initialize_Func();
